@@ -137,19 +137,19 @@ namespace DarkMode
                     Thread.Sleep(100);
                     return rslt;
                 });
-                string APPS_USE_DARK_MODE = "AppsUseLightTheme";
-                string SYS_USE_DARK_MODE = "SystemUsesLightTheme";
+                string APPS_USE_LIGHT_THEME = "AppsUseLightTheme";
+                string SYSTEM_USES_LIGHT_THEME = "SystemUsesLightTheme";
                 if (radioBtn.IsChecked)
                 {
                     //啟動暗模式
-                    Microsoft.Win32.Registry.SetValue("HKEY_CURRENT_USER\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Themes\\Personalize", APPS_USE_DARK_MODE, 0, Microsoft.Win32.RegistryValueKind.DWord);
-                    Microsoft.Win32.Registry.SetValue("HKEY_CURRENT_USER\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Themes\\Personalize", SYS_USE_DARK_MODE, 0, Microsoft.Win32.RegistryValueKind.DWord);
+                    Microsoft.Win32.Registry.SetValue("HKEY_CURRENT_USER\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Themes\\Personalize", APPS_USE_LIGHT_THEME, 0, Microsoft.Win32.RegistryValueKind.DWord);
+                    Microsoft.Win32.Registry.SetValue("HKEY_CURRENT_USER\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Themes\\Personalize", SYSTEM_USES_LIGHT_THEME, 0, Microsoft.Win32.RegistryValueKind.DWord);
                 }
                 else
                 {
                     //關閉暗模式
-                    Microsoft.Win32.Registry.SetValue("HKEY_CURRENT_USER\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Themes\\Personalize", APPS_USE_DARK_MODE, 1, Microsoft.Win32.RegistryValueKind.DWord);
-                    Microsoft.Win32.Registry.SetValue("HKEY_CURRENT_USER\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Themes\\Personalize", SYS_USE_DARK_MODE, 1, Microsoft.Win32.RegistryValueKind.DWord);
+                    Microsoft.Win32.Registry.SetValue("HKEY_CURRENT_USER\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Themes\\Personalize", APPS_USE_LIGHT_THEME, 1, Microsoft.Win32.RegistryValueKind.DWord);
+                    Microsoft.Win32.Registry.SetValue("HKEY_CURRENT_USER\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Themes\\Personalize", SYSTEM_USES_LIGHT_THEME, 1, Microsoft.Win32.RegistryValueKind.DWord);
                 }
 
                 _host.StopLoadingAnimation(_pluginID);
