@@ -130,12 +130,9 @@ namespace DarkMode
                 _host.SendTrackEvent(an_action, "FunctionControl", "DarkMode");
 
                 _host.StartLoadingAnimation(_pluginID);
-                bool b = radioBtn.IsChecked;
 
-                bool rslt = true;
-                rslt = await Task.Run(() => {
+                await Task.Run(() => {
                     Thread.Sleep(100);
-                    return rslt;
                 });
                 string APPS_USE_LIGHT_THEME = "AppsUseLightTheme";
                 string SYSTEM_USES_LIGHT_THEME = "SystemUsesLightTheme";
